@@ -1,0 +1,13 @@
+public class TerrainGenerator
+{
+	private World world;
+
+	public TerrainGenerator(World world)
+	{
+		this.world = world;
+	}
+
+	public void GenerateTerrain()
+	{
+	}
+}
