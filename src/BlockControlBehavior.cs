@@ -161,7 +161,7 @@ public class BlockControlBehavior : TouchLogic
 		{
 			if (networkScript.gameMode == GameMode.SinglePlayer)
 			{
-				int worldId = 1;
+				string worldId = networkScript.worldIdentifier;
 				int blockTypeInt = (int)blockType;
 				for (int i = 0; i < waterChunksToUpdate.Count; i++)
 				{

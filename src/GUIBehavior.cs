@@ -209,8 +209,8 @@ public class GUIBehavior : MonoBehaviour {
         inventory.Add(BlockType.Toxic);
         inventory.Add(BlockType.Toadstool);
         inventory.Add(BlockType.Lantern);
-        // The NULL entry takes the last grid cell like any other block.
-        inventory.Add(BlockType.NULL);
+        // The Null entry takes the last grid cell like any other block.
+        inventory.Add(BlockType.Null);
 
         RenderInventory();
     }

@@ -87,7 +87,7 @@ public class WorldBehavior : MonoBehaviour
 		
 		if (networkScript != null)
 		{
-			if (networkScript.gameMode == GameMode.Single)
+			if (networkScript.gameMode == GameMode.SinglePlayer)
 			{
 				string query = "SELECT seed, type FROM world WHERE id = " + networkScript.worldIdentifier;
 				DataTable worldTable = DatabaseHelper.ExecuteQuery(query);
@@ -196,7 +196,7 @@ public class WorldBehavior : MonoBehaviour
 			return;
 		}
 		
-		if (networkScript.gameMode == GameMode.Single)
+		if (networkScript.gameMode == GameMode.SinglePlayer)
 		{
 			string query = "SELECT x, y, z, block_type FROM world_updates WHERE world_id = " + networkScript.worldIdentifier;
 			DataTable worldUpdateTable = DatabaseHelper.ExecuteQuery(query);

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class BlockBehavior : MonoBehaviour
+{
+	public void CreateCube(BlockType blockType)
+	{
+	}
+}

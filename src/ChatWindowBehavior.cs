@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ChatWindowBehavior : MonoBehaviour
+{
+	public void InputFocus()
+	{
+	}
+}

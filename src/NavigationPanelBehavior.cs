@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class NavigationPanelBehavior : MonoBehaviour
+{
+	public void UpdatePanel()
+	{
+	}
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class NetworkPlayerBehavior : MonoBehaviour
+{
+	public string playerName;
+
+	public void SetPlayerName(string name)
+	{
+	}
+
+	public void ReceiveTransform(NetworkTransform networkTransform)
+	{
+	}
+}

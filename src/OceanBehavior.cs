@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class OceanBehavior : MonoBehaviour
+{
+	public void CreateOcean(World world)
+	{
+	}
+}

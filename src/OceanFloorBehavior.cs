@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class OceanFloorBehavior : MonoBehaviour
+{
+	public void CreateOceanFloor(World world)
+	{
+	}
+}

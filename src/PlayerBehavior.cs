@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class PlayerBehavior : MonoBehaviour
+{
+	public void SpawnPlayer()
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class StoreBehavior : MonoBehaviour
+{
+	public void BuyPremium()
+	{
+	}
+}

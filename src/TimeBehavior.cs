@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class TimeBehavior : MonoBehaviour
+{
+	public void ProcessServerTime(long time)
+	{
+	}
+}
