@@ -185,6 +185,19 @@ namespace UnityEngine
 			return components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
 		}
 
+		/// <summary>
+		/// The first such component on this object or below it, among the active ones
+		/// </summary>
+		public T GetComponentInChildren<T>() where T : class
+		{
+			T found = activeInHierarchy ? GetComponent<T>() : null;
+			foreach (Transform child in transform.children)
+			{
+				found = found ?? child.gameObject.GetComponentInChildren<T>();
+			}
+			return found;
+		}
+
 		public T AddComponent<T>() where T : Component, new()
 		{
 			T component = new T();
