@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 
 /// <summary>
@@ -42,7 +43,7 @@ public static class Commands
 		case "frames":
 			for (int i = int.Parse(words[1]); i > 0; i--)
 			{
-				Engine.RunFrame();
+				Frame();
 			}
 			return "ran " + words[1] + " frames";
 		case "tap":
@@ -50,12 +51,12 @@ public static class Commands
 			foreach (TouchPhase phase in new[] { TouchPhase.Began, TouchPhase.Ended })
 			{
 				Input.touches = new[] { new Touch { fingerId = 0, position = point, phase = phase } };
-				Engine.RunFrame();
+				Frame();
 			}
 			return "tapped " + point;
 		case "key":
 			Input.ReleaseKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1]));
-			Engine.RunFrame();
+			Frame();
 			return "released " + words[1];
 		case "send":
 			return Send(words);
@@ -65,6 +66,18 @@ public static class Commands
 			return State();
 		}
 		return "unknown command: " + line;
+	}
+
+	/// <summary>
+	/// One frame; online, frames keep to real time so that the server's answers come in between
+	/// </summary>
+	private static void Frame()
+	{
+		Engine.RunFrame();
+		if (Scene.mode == "online")
+		{
+			Thread.Sleep((int)(Time.fixedDeltaTime * 1000));
+		}
 	}
 
 	/// <summary>

@@ -1,4 +1,8 @@
 using System;
+using System.Net;
+using System.Net.Http;
+using SignIn;
+using Sfs2X.Server;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -21,20 +25,38 @@ public static class Scene
 		store.AddComponent<StoreBehavior>();
 		Object.DontDestroyOnLoad(store);
 		store.SetActive(true);
-		if (mode != "offline")
-		{
-			BuildNetwork();
-		}
-		if (mode != "online")
+		if (mode == "offline")
 		{
 			BuildLevel("Game");
+			return;
 		}
+		// As from a menu scene: "Network" starts, then the Game level loads or online play begins.
+		NetworkBehavior networkScript = BuildNetwork();
+		if (mode == "single")
+		{
+			Application.LoadLevel("Game");
+			Engine.RunFrame();
+			return;
+		}
+		GameServer server = new GameServer(0);
+		server.Start();
+		UserEndpoint signIn = new UserEndpoint();
+		signIn.Start();
+		HttpClient.DefaultProxy = new WebProxy("http://localhost:" + signIn.Port);
+		FB.AccessToken = "example-access-token";
+		networkScript.serverName = "localhost";
+		networkScript.serverPort = server.Port;
+		networkScript.userName = "guest";
+		networkScript.displayName = "Guest";
+		networkScript.roomName = "guest";
+		Engine.RunFrame();
+		networkScript.Play();
 	}
 
 	/// <summary>
 	/// "Network" with its scripts and windows, kept across levels
 	/// </summary>
-	private static void BuildNetwork()
+	private static NetworkBehavior BuildNetwork()
 	{
 		GameObject network = Make("Network");
 		NetworkBehavior networkScript = network.AddComponent<NetworkBehavior>();
@@ -53,6 +75,7 @@ public static class Scene
 		networkScript.networkPlayerPrefab.gameObject.MarkAsPrefab();
 		networkScript.networkPlayerPrefab.gameObject.SetActive(true);
 		network.SetActive(true);
+		return networkScript;
 	}
 
 	public static void BuildLevel(string name)

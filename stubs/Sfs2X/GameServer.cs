@@ -194,7 +194,17 @@ public class GameServer
 		room.Users.Add(s);
 		s.Room = room;
 		Send(s, Ext("joinRoom", Of(("success", true), ("worldSeed", room.Seed), ("worldData", room.Updates), ("permission", room.Permission))));
-		Send(s, Ext("serverTime", Of(("time", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()))));
+		// The clock follows a second later, when the client has loaded its level.
+		new Timer(_ =>
+		{
+			lock (sessions)
+			{
+				if (s.Room == room)
+				{
+					Send(s, Ext("serverTime", Of(("time", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()))));
+				}
+			}
+		}).Change(1000, Timeout.Infinite);
 	}
 
 	void Leave(Session s)
