@@ -17,7 +17,10 @@ public static class Scene
 	/// </summary>
 	public static string mode;
 
-	public static void Start(string startMode)
+	/// <summary>
+	/// Starts the mode; online, setUp may change the network script's fields before Play
+	/// </summary>
+	public static void Start(string startMode, Action<NetworkBehavior> setUp = null)
 	{
 		mode = startMode;
 		Engine.levelBuilder = BuildLevel;
@@ -50,6 +53,7 @@ public static class Scene
 		networkScript.displayName = "Guest";
 		networkScript.roomName = "guest";
 		Engine.RunFrame();
+		setUp?.Invoke(networkScript);
 		networkScript.Play();
 	}
 

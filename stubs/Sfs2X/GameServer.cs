@@ -158,9 +158,12 @@ public class GameServer
 				break;
 			case "spawnPlayer":
 				s.Transform = p.GetSFSObject("transform");
-				ToOthers(s, "spawnPlayer", Spawn(s));
-				// The newcomer sees those already there.
-				room.Users.FindAll(o => o != s && o.Transform != null).ForEach(o => Send(s, Ext("spawnPlayer", Spawn(o))));
+				// The newcomer and those already spawned see each other once.
+				room.Users.FindAll(o => o != s && o.Transform != null).ForEach(o =>
+				{
+					Send(o, Ext("spawnPlayer", Spawn(s)));
+					Send(s, Ext("spawnPlayer", Spawn(o)));
+				});
 				break;
 			case "sendTransform":
 				s.Transform = p.GetSFSObject("transform");

@@ -45,10 +45,10 @@ public class SmartFox
 	/// <summary>Removes every listener.</summary>
 	public void RemoveAllEventListeners() => listeners.Clear();
 
-	/// <summary>Hands the queued events to their listeners on the calling thread.</summary>
+	/// <summary>Hands the events queued so far to their listeners on the calling thread; later ones wait for the next call.</summary>
 	public void ProcessEvents()
 	{
-		while (queue.TryDequeue(out (string type, BaseEvent evt) e))
+		for (int n = queue.Count; n > 0 && queue.TryDequeue(out (string type, BaseEvent evt) e); n--)
 		{
 			if (listeners.TryGetValue(e.type, out EventListenerDelegate listener))
 			{

@@ -343,8 +343,6 @@ namespace UnityEngine
 	/// </summary>
 	public class WWW
 	{
-		private static readonly HttpClient client = new HttpClient();
-
 		public string text = string.Empty;
 		public string error;
 
@@ -352,6 +350,8 @@ namespace UnityEngine
 		{
 			try
 			{
+				// A client of its own takes the proxy setting in force now.
+				using HttpClient client = new HttpClient();
 				HttpResponseMessage response = client.GetAsync(url).Result;
 				text = response.Content.ReadAsStringAsync().Result;
 				if (!response.IsSuccessStatusCode)
