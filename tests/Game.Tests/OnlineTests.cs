@@ -224,7 +224,8 @@ public class OnlineTests : IDisposable
 		peer.Send("sendChat", o => o.PutUtfString("message", "hello"));
 		Until(() => Chat().Contains("Peer:[-] hello"));
 		Network.SendChat("hi");
-		Assert.Equal("hi", peer.Take("sendChat").GetUtfString("message"));
+		ISFSObject chat = peer.Take("sendChat");
+		Assert.Equal(("hi", peer.Take("spawnPlayer").GetInt("userId")), (chat.GetUtfString("message"), chat.GetInt("userId")));
 	}
 
 	[Fact]
