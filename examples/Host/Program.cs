@@ -113,6 +113,8 @@ public static class Commands
 			GUIBehavior guiScript = gui.GetComponent<GUIBehavior>();
 			state += "\nmode " + guiScript.activeMode + (guiScript.activeMode == GUIMode.Build && guiScript.activeIndex >= 0 ? " block " + guiScript.activeBlockType : "");
 		}
+		string[] windows = { "GUI/Inventory", "NGUI/Game Menu", "NGUI/Chat Window", "NGUI/Premium Window" };
+		state += "\nopen " + string.Join(", ", windows.Where(w => GameObject.Find(w) != null));
 		GameObject chatBox = GameObject.Find("NGUI/Chat Box/Container/Label");
 		if (chatBox != null)
 		{
@@ -123,6 +125,7 @@ public static class Commands
 		{
 			state += "\nlogin " + network.transform.Find("Login Window/Label").GetComponent<UILabel>().text;
 			state += "\nalert " + network.transform.Find("Alert Window/Label").GetComponent<UILabel>().text;
+			state += "\npremium " + network.GetComponent<NetworkBehavior>().userPremium;
 		}
 		if (WorldBehavior.world != null && GameObject.Find("World") != null)
 		{

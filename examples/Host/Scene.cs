@@ -47,6 +47,7 @@ public static class Scene
 		guiScript.premiumButton = Make("Premium Button", network.transform, true);
 		guiScript.premiumWindow = Make("Premium Window", network.transform);
 		networkScript.worldIdentifier = "1";
+		networkScript.displayName = "Player";
 		networkScript.networkPlayerPrefab = Character(Make("Network Player")).transform;
 		networkScript.networkPlayerPrefab.gameObject.AddComponent<NetworkPlayerBehavior>();
 		Labelled("Name", networkScript.networkPlayerPrefab, true);
@@ -119,15 +120,16 @@ public static class Scene
 		GameObject ngui = Make("NGUI");
 		GuiCamera(ngui, -2000f);
 		GameObject panel = Make("Navigation Panel", ngui.transform, true);
-		panel.AddComponent<NavigationPanelBehavior>();
+		NavigationPanelBehavior panelScript = panel.AddComponent<NavigationPanelBehavior>();
 		GameObject chatButton = Make("Chat Button", panel.transform, true);
 		chatButton.AddComponent<UIButton>();
 		chatButton.AddComponent<ChatButtonBehavior>();
-		Make("Premium Button", panel.transform, true);
+		panelScript.premiumButton = Make("Premium Button", panel.transform, true);
 		screen.chatWindow = Make("Chat Window", ngui.transform);
-		screen.chatWindow.AddComponent<ChatWindowBehavior>();
+		ChatWindowBehavior chatWindowScript = screen.chatWindow.AddComponent<ChatWindowBehavior>();
 		Labelled("Scroll View/Label", screen.chatWindow.transform, true);
-		Make("Input", screen.chatWindow.transform, true).AddComponent<UIInput>();
+		chatWindowScript.input = Make("Input", screen.chatWindow.transform, true).AddComponent<UIInput>();
+		chatWindowScript.input.eventReceiver = screen.chatWindow;
 		screen.chatBox = Make("Chat Box", ngui.transform, true);
 		Labelled("Container/Label", screen.chatBox.transform, true);
 		screen.gameMenu = Make("Game Menu", ngui.transform);

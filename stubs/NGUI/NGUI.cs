@@ -34,16 +34,18 @@ public class UIPanel : MonoBehaviour
 }
 
 /// <summary>
-/// A text field: Submit sends OnSubmit with the typed line to its object's scripts
+/// A text field: Submit sends OnSubmit with the typed line to the scripts of its event receiver,
+/// or of its own object when it has none
 /// </summary>
 public class UIInput : MonoBehaviour
 {
 	public string value = string.Empty;
 	public bool isSelected;
+	public GameObject eventReceiver;
 
 	public void Submit(string line)
 	{
 		value = line;
-		SendMessage("OnSubmit", line);
+		(eventReceiver != null ? eventReceiver : gameObject).SendMessage("OnSubmit", line);
 	}
 }
