@@ -116,7 +116,7 @@ public class OnlineTests : IDisposable
 
 	private static string Chat()
 	{
-		return GameObject.Find("NGUI/Chat Box/Container/Label").GetComponent<UILabel>().text;
+		return GameObject.Find("Game").GetComponent<ScreenBehavior>().chatWindow.transform.Find("Scroll View/Label").GetComponent<UILabel>().text;
 	}
 
 	/// <summary>
@@ -223,7 +223,9 @@ public class OnlineTests : IDisposable
 		peer.Send("spawnPlayer", o => o.PutSFSObject("transform", At(5f, 40f, 6f)));
 		peer.Send("sendChat", o => o.PutUtfString("message", "hello"));
 		Until(() => Chat().Contains("Peer:[-] hello"));
-		Network.SendChat("hi");
+		Commands.Execute("send NGUI/Navigation Panel/Chat Button OnClick");
+		Commands.Execute("send NGUI/Chat Window/Input Submit hi");
+		Assert.Contains("Guest:[-] hi", Chat());
 		ISFSObject chat = peer.Take("sendChat");
 		Assert.Equal(("hi", peer.Take("spawnPlayer").GetInt("userId")), (chat.GetUtfString("message"), chat.GetInt("userId")));
 	}
