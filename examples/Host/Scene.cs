@@ -94,7 +94,9 @@ public static class Scene
 		for (int i = 0; i < worldScript.worldTextures.Length; i++)
 		{
 			worldScript.worldTextures[i] = new Texture2D(16, 16);
-			worldScript.worldTextures[i].SetPixels(Array.ConvertAll(new Color[16 * 16], c => Color.white));
+			// Each its own colour, so that what shows a texture can be told apart.
+			Color color = new Color(i % 4 / 3f, i / 4 % 4 / 3f, i / 16 / 3f);
+			worldScript.worldTextures[i].SetPixels(Array.ConvertAll(new Color[16 * 16], c => color));
 		}
 		worldScript.chunkLandPrefab = Prefab<ChunkLandBehavior>("Chunk Land").transform;
 		worldScript.chunkWaterPrefab = Prefab<ChunkWaterBehavior>("Chunk Water").transform;
@@ -105,6 +107,9 @@ public static class Scene
 		worldScript.chunkLandPrefab.GetComponent<ChunkLandBehavior>().material = new Material();
 		worldScript.chunkWaterPrefab.GetComponent<ChunkWaterBehavior>().material = new Material();
 		worldScript.chunkTransparentPrefab.GetComponent<ChunkTransparentBehavior>().material = new Material();
+		worldScript.clusterLandPrefab.renderer.sharedMaterial = worldScript.chunkLandPrefab.GetComponent<ChunkLandBehavior>().material;
+		worldScript.clusterWaterPrefab.renderer.sharedMaterial = worldScript.chunkWaterPrefab.GetComponent<ChunkWaterBehavior>().material;
+		worldScript.clusterTransparentPrefab.renderer.sharedMaterial = worldScript.chunkTransparentPrefab.GetComponent<ChunkTransparentBehavior>().material;
 
 		GameObject player = Character(Make("Player"));
 		player.AddComponent<PlayerBehavior>();
@@ -162,9 +167,12 @@ public static class Scene
 
 		GameObject oceanFloor = Make("Ocean Floor");
 		oceanFloor.AddComponent<OceanFloorBehavior>();
+		oceanFloor.AddComponent<MeshFilter>();
 		oceanFloor.AddComponent<MeshRenderer>().sharedMaterial = new Material();
 		GameObject ocean = Make("Ocean");
 		ocean.AddComponent<OceanBehavior>();
+		ocean.AddComponent<MeshFilter>();
+		ocean.AddComponent<MeshRenderer>();
 		GameObject boundaries = Make("Boundaries");
 		boundaries.AddComponent<BoundariesBehavior>();
 		foreach (GameObject root in new[] { game, boundaries, ocean, oceanFloor, Make("Land"), Make("Water"), Make("Transparent"), player, world, gui, ngui })
