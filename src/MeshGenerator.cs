@@ -12,7 +12,7 @@ public class MeshGenerator
 	/// corners as bits (1: Unity x, 2: up, 4: Unity z), bottom left first and clockwise seen from
 	/// outside, which is Unity's front side
 	/// </summary>
-	public static readonly int[,] faces =
+	private static readonly int[,] faces =
 	{
 		{ 0, -1, 0, 0, 2, 3, 1 },
 		{ 0, 1, 0, 5, 7, 6, 4 },

@@ -1,10 +1,16 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using Sfs2X;
+using Sfs2X.Core;
+using Sfs2X.Entities.Data;
+using Sfs2X.Requests;
 using UnityEngine;
 using Xunit;
 using static BlockType;
 
 /// <summary>
-/// The world's meshes, the sea, the player and building and mining by tap, in the offline game
+/// The world's meshes, the sea, the player, building and mining by tap, and the mesh rules
 /// </summary>
 public class WorldOnScreenTests
 {
@@ -27,7 +33,7 @@ public class WorldOnScreenTests
 			{
 				for (int z = 29; z < 36; z++)
 				{
-					world.SetBlockType(x, y, z, z == 29 ? BlockType.Stone : z == 30 ? BlockType.Grass : BlockType.Air, false);
+					world.SetBlockType(x, y, z, z == 29 ? Stone : z == 30 ? Grass : Air, false);
 				}
 				world.RegenerateChunk(world.GetChunk(x, y, 0));
 			}
@@ -56,18 +62,18 @@ public class WorldOnScreenTests
 		Scene.Start("offline");
 		world = WorldBehavior.world;
 		Renderer[] clusters = new[] { "Land", "Water", "Transparent" }.SelectMany(l => GameObject.Find(l).transform.Cast<Transform>()).Select(c => c.renderer).ToArray();
-		for (int i = 0; i < 40 && (world.pendingChunks.Count > 0 || clusters.Any(c => !c.enabled)); i++)
+		for (int i = 0; i < 60 && (world.pendingChunks.Count > 0 || clusters.Any(c => !c.enabled)); i++)
 		{
 			Commands.Execute("frames 100");
 		}
 		Assert.Empty(world.pendingChunks);
 		Vector3 feet = GameObject.Find("Player").transform.position - Vector3.up * 1.01f;
 		Assert.Equal(new Vector3(128.5f, feet.y, 128.5f), feet);
-		Assert.NotEqual(BlockType.Air, world.GetBlockType(128, 128, (int)feet.y));
-		Assert.Equal(BlockType.Air, world.GetBlockType(128, 128, (int)feet.y + 1));
+		Assert.NotEqual(Air, world.GetBlockType(128, 128, (int)feet.y));
+		Assert.Equal(Air, world.GetBlockType(128, 128, (int)feet.y + 1));
 		foreach (Chunk chunk in world.chunks)
 		{
-			Assert.True(chunk.blocks.Cast<Block>().All(b => b.type == BlockType.Air)
+			Assert.True(chunk.blocks.Cast<Block>().All(b => b.type == Air)
 				|| ChunkMesh("Land", chunk.x, chunk.y).vertices.Length + ChunkMesh("Water", chunk.x, chunk.y).vertices.Length > 0);
 		}
 		foreach (Renderer cluster in clusters)
@@ -85,11 +91,11 @@ public class WorldOnScreenTests
 	public void TapBuildsTheActiveBlockInFrontOfTheFaceAndRemeshesItsChunk()
 	{
 		StartOnFloor();
-		Assert.Equal(BlockType.Grass, TapAt(480, 320));
+		Assert.Equal(Grass, TapAt(480, 320));
 		Assert.Contains(new Vector3(0, 32, 2), ChunkMesh("Land", 16, 16).vertices);
 		Commands.Execute("send GUI ActivateBlock Plank");
 		TapAt(480, 320);
-		Assert.Equal(BlockType.Plank, world.GetBlockType(128, 129, 31));
+		Assert.Equal(Plank, world.GetBlockType(128, 129, 31));
 		Engine.Quit();
 	}
 
@@ -99,14 +105,14 @@ public class WorldOnScreenTests
 		StartOnFloor();
 		Commands.Execute("send GUI ActivateDestroy");
 		TapAt(480, 320);
-		Assert.Equal(BlockType.Air, world.GetBlockType(128, 130, 30));
-		Object[] particles = Object.FindObjectsOfType(typeof(ParticleRenderer));
+		Assert.Equal(Air, world.GetBlockType(128, 130, 30));
+		ParticleRenderer[] particles = (ParticleRenderer[])Object.FindObjectsOfType(typeof(ParticleRenderer));
 		Assert.Equal(5, particles.Length);
 		Texture2D grass = GameObject.Find("World").GetComponent<WorldBehavior>().worldTextures[(int)BlockTexture.Grass_Side];
-		Assert.All(particles, p => Assert.Equal(grass.GetPixels()[0], ((Texture2D)((ParticleRenderer)p).material.mainTexture).GetPixels()[0]));
-		world.SetBlockType(129, 131, 30, BlockType.Water, false);
+		Assert.All(particles, p => Assert.Equal(grass.GetPixels()[0], ((Texture2D)p.material.mainTexture).GetPixels()[0]));
+		world.SetBlockType(129, 131, 30, Water, false);
 		TapAt(480, 320);
-		Assert.Equal(BlockType.Water, world.GetBlockType(128, 131, 30));
+		Assert.Equal(Water, world.GetBlockType(128, 131, 30));
 		Engine.Quit();
 	}
 
@@ -117,7 +123,7 @@ public class WorldOnScreenTests
 		Block[,,] before = (Block[,,])world.chunks[16, 16].blocks.Clone();
 		TapAt(480, 630);
 		Assert.Equal(before, world.chunks[16, 16].blocks);
-		world.SetBlockType(128, 129, 32, BlockType.Stone);
+		world.SetBlockType(128, 129, 32, Stone);
 		Commands.Execute("frames 5");
 		before = (Block[,,])world.chunks[16, 16].blocks.Clone();
 		TapAt(480, 320);
@@ -137,6 +143,37 @@ public class WorldOnScreenTests
 		Assert.Contains(new Vector2(grass.xMin, grass.yMin), cube.uv);
 		Transform inventory = gui.Find("Inventory");
 		Assert.Empty(inventory.Find("Item " + inventory.childCount + "/Block").GetComponent<MeshFilter>().mesh.vertices);
+		Engine.Quit();
+	}
+
+	[Fact]
+	public void OnlinePlayerAnnouncesItselfThenSendsItsMoves()
+	{
+		Engine.Quit();
+		Scene.Start("online");
+		for (int i = 0; i < 99 && GameObject.Find("Player") == null; i++)
+		{
+			Commands.Execute("frames 5");
+		}
+		Commands.Execute("frames 2");
+		SmartFox other = new SmartFox();
+		List<string> heard = new List<string>();
+		other.AddEventListener(SFSEvent.EXTENSION_RESPONSE, e => heard.Add(e.Params["cmd"] + " " + ((ISFSObject)e.Params["params"]).GetSFSObject("transform")?.GetFloat("x")));
+		other.Connect("127.0.0.1", NetworkHelper.networkScript.serverPort);
+		SpinWait.SpinUntil(() => other.IsConnected, 5000);
+		ISFSObject room = new SFSObject();
+		room.PutUtfString("roomName", "guest");
+		room.PutSFSObject("transform", new NetworkTransform(new GameObject().transform).ToSFSObject());
+		other.Send(new LoginRequest("other", "", "", room));
+		other.Send(new ExtensionRequest("joinRoom", room));
+		other.Send(new ExtensionRequest("spawnPlayer", room));
+		Commands.Execute("frames 10");
+		GameObject.Find("Player").transform.position += Vector3.right;
+		Commands.Execute("frames 10");
+		other.ProcessEvents();
+		Assert.Contains("spawnPlayer 128.5", heard);
+		Assert.Contains("sendTransform 129.5", heard);
+		other.Disconnect();
 		Engine.Quit();
 	}
 
@@ -184,10 +221,11 @@ public class WorldOnScreenTests
 	[Fact]
 	public void FaceTakesTheBrighterLightOfTheBlockInFront()
 	{
-		bare.chunks[0, 0].blocks[1, 1, 2].skyLightLevel = 3;
-		bare.chunks[0, 0].blocks[1, 1, 2].emissionLightLevel = 9;
-		bare.chunks[0, 0].blocks[0, 1, 1].skyLightLevel = 12;
-		bare.chunks[0, 0].blocks[0, 1, 1].emissionLightLevel = 2;
+		Block[,,] blocks = bare.chunks[0, 0].blocks;
+		blocks[1, 1, 2].skyLightLevel = 3;
+		blocks[1, 1, 2].emissionLightLevel = 9;
+		blocks[0, 1, 1].skyLightLevel = 12;
+		blocks[0, 1, 1].emissionLightLevel = 2;
 		Chunk chunk = Meshed((1, 1, 1, Stone));
 		// The faces go -y, +y, -x, +x, up, down.
 		Assert.Equal(bare.lightAmounts[12], chunk.landColors[8].r);
