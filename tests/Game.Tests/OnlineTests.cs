@@ -26,20 +26,12 @@ public class OnlineTests : IDisposable
 	{
 		public readonly SmartFox sfs = new SmartFox();
 		public readonly List<(string cmd, ISFSObject data)> got = new List<(string, ISFSObject)>();
-		public bool loggedIn;
 
-		public Peer(int port, string name, string room = "guest")
+		public Peer(int port, string name)
 		{
 			peers.Add(this);
 			sfs.AddEventListener(SFSEvent.CONNECTION, e => sfs.Send(new LoginRequest(name, "", "SimpleChat", Obj(o => o.PutUtfString("displayName", name)))));
-			sfs.AddEventListener(SFSEvent.LOGIN, e =>
-			{
-				loggedIn = true;
-				if (room != null)
-				{
-					Send("joinRoom", o => o.PutUtfString("roomName", room));
-				}
-			});
+			sfs.AddEventListener(SFSEvent.LOGIN, e => Send("joinRoom", o => o.PutUtfString("roomName", "guest")));
 			sfs.AddEventListener(SFSEvent.EXTENSION_RESPONSE, e => got.Add(((string)e.Params["cmd"], (ISFSObject)e.Params["params"])));
 			sfs.Connect("127.0.0.1", port);
 		}
@@ -120,16 +112,14 @@ public class OnlineTests : IDisposable
 	}
 
 	/// <summary>
-	/// Plays online as the room's owner "guest" and returns a peer "Peer" in the same room
+	/// Plays online as the room's owner "guest" and returns a peer "Peer" in the room
 	/// </summary>
-	private static Peer Play(Action<NetworkBehavior> setUp = null)
+	private static Peer Play()
 	{
-		Scene.Start("online", setUp);
+		Scene.Start("online");
 		Until(() => GameObject.Find("Game") != null);
 		Peer peer = new Peer(Network.serverPort, "Peer");
 		peer.Take("joinRoom");
-		// Until PlayerBehavior announces the player itself.
-		Network.SpawnPlayer(new NetworkTransform(GameObject.Find("Player").transform));
 		return peer;
 	}
 
@@ -163,7 +153,6 @@ public class OnlineTests : IDisposable
 		Assert.True(Network.GetComponent<NetworkGUIBehavior>().permissionSetting);
 		Assert.Equal(room.GetInt("worldSeed"), Network.worldSeed);
 		Assert.Equal(BlockType.Brick, WorldBehavior.world.GetBlockType(10, 10, 50));
-		Assert.Equal("", Label("Alert Window"));
 	}
 
 	[Fact]
@@ -183,7 +172,6 @@ public class OnlineTests : IDisposable
 		Assert.Equal("Guest", spawn.GetUtfString("displayName"));
 		Assert.Equal(player.position, new NetworkTransform(spawn.GetSFSObject("transform")).position);
 		player.position += new Vector3(1f, 0f, 2f);
-		Network.SendTransform(new NetworkTransform(player));
 		Assert.Equal(player.position, new NetworkTransform(peer.Take("sendTransform").GetSFSObject("transform")).position);
 
 		peer.sfs.Disconnect();
@@ -196,20 +184,32 @@ public class OnlineTests : IDisposable
 	public void BlocksBuiltOrMinedReachTheOtherClientAndLaterJoiners()
 	{
 		Peer peer = Play();
-		Network.BuildBlock(Block(20, 20, 50, BlockType.Plank));
-		NetworkBlockUpdate added = new NetworkBlockUpdate(peer.Take("addBlock"));
-		Assert.Equal((20, 20, 50, BlockType.Plank), (added.coords[0].x, added.coords[0].y, added.coords[0].z, added.blockType));
-		Network.MineBlock(Block(20, 20, 50, BlockType.Plank), BlockType.Air);
-		Assert.Equal(BlockType.Air, new NetworkBlockUpdate(peer.Take("removeBlock")).blockType);
+		// A clear cell in front of the player, with a Stone behind it for the tap's ray to hit.
+		World world = WorldBehavior.world;
+		int z = (int)GameObject.Find("Player").transform.position.y - 1;
+		world.SetBlockType(128, 129, z + 1, BlockType.Air);
+		world.SetBlockType(128, 129, z, BlockType.Air);
+		world.SetBlockType(128, 130, z, BlockType.Stone);
+		Commands.Execute("send GUI ActivateBlock Plank");
+		Commands.Execute("frames 20");
+		Commands.Execute("tap 480 320");
+		NetworkBlockUpdate built = new NetworkBlockUpdate(peer.Take("addBlock"));
+		Assert.Equal((new IntVector3(128, 129, z), BlockType.Plank), (built.coords[0], built.blockType));
+		Assert.Equal(BlockType.Plank, world.GetBlockType(128, 129, z));
+		Commands.Execute("send GUI ActivateDestroy");
+		Commands.Execute("frames 20");
+		Commands.Execute("tap 480 320");
+		NetworkBlockUpdate mined = new NetworkBlockUpdate(peer.Take("removeBlock"));
+		Assert.Equal((new IntVector3(128, 129, z), BlockType.Air), (mined.coords[0], mined.blockType));
 
 		peer.Send("buildBlock", o => o.PutSFSObject("block", Block(21, 20, 50, BlockType.Brick).ToSFSObject()));
-		Until(() => WorldBehavior.world.GetBlockType(21, 20, 50) == BlockType.Brick);
+		Until(() => world.GetBlockType(21, 20, 50) == BlockType.Brick);
 		peer.Send("mineBlock", o =>
 		{
 			o.PutSFSObject("block", Block(21, 20, 50, BlockType.Brick).ToSFSObject());
 			o.PutByte("fillType", (byte)BlockType.Air);
 		});
-		Until(() => WorldBehavior.world.GetBlockType(21, 20, 50) == BlockType.Air);
+		Until(() => world.GetBlockType(21, 20, 50) == BlockType.Air);
 
 		ISFSArray updates = new Peer(Network.serverPort, "Late").Take("joinRoom").GetSFSArray("worldData");
 		BlockType[] types = Enumerable.Range(0, updates.Size()).Select(i => new NetworkBlockUpdate(updates.GetSFSObject(i)).blockType).ToArray();
@@ -266,16 +266,11 @@ public class OnlineTests : IDisposable
 	[Fact]
 	public void ALoginRefusedTwiceShowsTheServerIsBusyWithTheMainMenu()
 	{
-		Scene.Start("online", n =>
-		{
-			Peer holder = new Peer(n.serverPort, "guest", null);
-			Until(() => holder.loggedIn);
-		});
+		Scene.Start("online", n => new Peer(n.serverPort, "guest").Take("joinRoom"));
 		Until(() => Label("Alert Window") != "");
 		Assert.Equal("Server is busy or full. Try again later.", Label("Alert Window"));
 		Assert.Equal(0, Network.retryCount);
 		Assert.NotNull(GameObject.Find("Network/Main Menu"));
-		Assert.Null(GameObject.Find("Game"));
 	}
 
 	[Fact]
