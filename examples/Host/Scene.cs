@@ -25,6 +25,11 @@ public static class Scene
 		{
 			BuildNetwork();
 		}
+		if (mode == "single")
+		{
+			// The main menu's frame: "Network" starts before the player picks the level
+			Engine.RunFrame();
+		}
 		if (mode != "online")
 		{
 			BuildLevel("Game");

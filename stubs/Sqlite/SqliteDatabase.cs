@@ -1,6 +1,7 @@
 // Stand-in for the Unity SQLite plug-in's SqliteDatabase, DataTable and DataRow; it hands on to
 // Microsoft.Data.Sqlite.
 using System.Collections.Generic;
+using System.IO;
 using Microsoft.Data.Sqlite;
 
 /// <summary>
@@ -10,11 +11,17 @@ public class SqliteDatabase
 {
 	private readonly string connectionString;
 
+	/// <summary>
+	/// The file at the path, taken from the current folder now; it is made on first use
+	/// </summary>
 	public SqliteDatabase(string path)
 	{
-		connectionString = new SqliteConnectionStringBuilder { DataSource = path, Pooling = false }.ToString();
+		connectionString = new SqliteConnectionStringBuilder { DataSource = Path.GetFullPath(path), Pooling = false }.ToString();
 	}
 
+	/// <summary>
+	/// Runs a statement that returns no rows
+	/// </summary>
 	public void ExecuteNonQuery(string sql)
 	{
 		using (SqliteConnection connection = Open())
@@ -24,6 +31,9 @@ public class SqliteDatabase
 		}
 	}
 
+	/// <summary>
+	/// Runs a query and returns all its rows
+	/// </summary>
 	public DataTable ExecuteQuery(string sql)
 	{
 		DataTable table = new DataTable();
@@ -61,7 +71,13 @@ public class SqliteDatabase
 /// </summary>
 public class DataTable
 {
+	/// <summary>
+	/// The column names in the query's order
+	/// </summary>
 	public List<string> Columns = new List<string>();
+	/// <summary>
+	/// The rows in the query's order
+	/// </summary>
 	public List<DataRow> Rows = new List<DataRow>();
 }
 
