@@ -60,6 +60,16 @@ public class SinglePlayerTests
 		return string.Join(" ", DatabaseHelper.ExecuteQuery("SELECT x, block_type FROM world_updates WHERE world_id = " + world + " ORDER BY x").Rows.Select(r => r["x"] + ":" + r["block_type"]));
 	}
 
+	/// <summary>
+	/// The level's terrain is the one of the stored world's seed
+	/// </summary>
+	private static void AssertSeedOf(int world)
+	{
+		World expected = new World(Convert.ToInt32(DatabaseHelper.ExecuteScalar("SELECT seed FROM world WHERE id = " + world)), WorldType.Normal);
+		expected.terrainGenerator.GenerateTerrain();
+		Assert.Equal(expected.heightMap, WorldBehavior.world.heightMap);
+	}
+
 	[Fact]
 	public void FirstStartMakesTheTablesAndTheDefaultWorldAndPlaysIt()
 	{
@@ -70,7 +80,7 @@ public class SinglePlayerTests
 		DataRow world = Assert.Single(DatabaseHelper.ExecuteQuery("SELECT * FROM world").Rows);
 		Assert.Equal("1 My iLand 0", world["id"] + " " + world["title"] + " " + world["type"]);
 		Assert.InRange(Convert.ToInt32(world["seed"]), 1, 9999);
-		Assert.Equal("level Game", Commands.Execute("state").Split('\n')[0]);
+		AssertSeedOf(1);
 		Assert.Equal(exceptions, Engine.exceptionCount);
 		Engine.Quit();
 	}
@@ -80,15 +90,15 @@ public class SinglePlayerTests
 	{
 		EmptyFolder();
 		Play();
-		Edit("ProcessBuild", 100, 100, 40);
-		Edit("ProcessBuild", 101, 100, 40);
-		Edit("ProcessDestroy", 101, 100, 40);
-		Assert.Equal("100:" + (int)BlockType.Grass + " 101:0", Updates(1));
+		Assert.Contains(") Stone", Commands.Execute("block 128 128 5"));
+		Edit("ProcessBuild", 100, 100, 60);
+		Edit("ProcessDestroy", 128, 128, 5);
+		Assert.Equal("100:" + (int)BlockType.Grass + " 128:0", Updates(1));
 		Engine.Quit();
 		Reopen();
 		Play();
-		Assert.Contains(") Grass", Commands.Execute("block 100 100 40"));
-		Assert.Contains(") Air", Commands.Execute("block 101 100 40"));
+		Assert.Contains(") Grass", Commands.Execute("block 100 100 60"));
+		Assert.Contains(") Air", Commands.Execute("block 128 128 5"));
 		Engine.Quit();
 	}
 
@@ -98,16 +108,16 @@ public class SinglePlayerTests
 		EmptyFolder();
 		DatabaseHelper.CreateWorld("Second", WorldType.Normal);
 		Play();
-		Edit("ProcessBuild", 100, 100, 40);
+		Edit("ProcessBuild", 100, 100, 60);
 		Network().worldIdentifier = "2";
 		Application.LoadLevel("Game");
 		Commands.Execute("frames 2");
-		Assert.Contains(") Air", Commands.Execute("block 100 100 40"));
-		Edit("ProcessBuild", 102, 100, 40);
-		Edit("ProcessBuild", 103, 100, 40);
-		Edit("ProcessDestroy", 103, 100, 40);
+		AssertSeedOf(2);
+		Assert.Contains(") Air", Commands.Execute("block 100 100 60"));
+		Edit("ProcessBuild", 102, 100, 60);
+		Edit("ProcessDestroy", 128, 128, 5);
 		Assert.Equal("100:" + (int)BlockType.Grass, Updates(1));
-		Assert.Equal("102:" + (int)BlockType.Grass + " 103:0", Updates(2));
+		Assert.Equal("102:" + (int)BlockType.Grass + " 128:0", Updates(2));
 		Engine.Quit();
 	}
 
@@ -115,10 +125,10 @@ public class SinglePlayerTests
 	public void UnknownStoredTypesLoadAsRockAndStoredLightsShine()
 	{
 		EmptyFolder();
-		DatabaseHelper.ExecuteNonQuery("INSERT INTO world_updates VALUES (1, 100, 100, 40, 250), (1, 110, 100, 40, " + (int)BlockType.Light + ")");
+		DatabaseHelper.ExecuteNonQuery("INSERT INTO world_updates VALUES (1, 100, 100, 60, 250), (1, 110, 100, 60, " + (int)BlockType.Light + ")");
 		Play();
-		Assert.Contains(") Rock", Commands.Execute("block 100 100 40"));
-		Assert.Contains("emission 14", Commands.Execute("block 111 100 40"));
+		Assert.Contains(") Rock", Commands.Execute("block 100 100 60"));
+		Assert.Contains("Air flags 0 sky 15 emission 15", Commands.Execute("block 111 100 60"));
 		Engine.Quit();
 	}
 
