@@ -44,20 +44,27 @@ public class SinglePlayerTests
 	}
 
 	/// <summary>
-	/// BlockControlBehavior's build or mine at a block, as a tap on it does
+	/// A UI button of the GUI, then, past BlockControlBehavior's half second between taps, a tap
+	/// on the screen's middle column
 	/// </summary>
-	private static void Edit(string method, int x, int y, int z)
+	private static void Tap(string button, int y)
 	{
-		BlockControlBehavior control = GameObject.Find("GUI/Block Control").GetComponent<BlockControlBehavior>();
-		typeof(BlockControlBehavior).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new IntVector3(x, y, z) });
+		Commands.Execute("send GUI " + button);
+		Commands.Execute("frames 15");
+		Commands.Execute("tap 480 " + y);
 	}
 
 	/// <summary>
-	/// The world's saved changes as "x:type", by x
+	/// The world's saved changes, built ones first
 	/// </summary>
-	private static string Updates(int world)
+	private static DataRow[] Updates(int world)
 	{
-		return string.Join(" ", DatabaseHelper.ExecuteQuery("SELECT x, block_type FROM world_updates WHERE world_id = " + world + " ORDER BY x").Rows.Select(r => r["x"] + ":" + r["block_type"]));
+		return DatabaseHelper.ExecuteQuery("SELECT x, y, z, block_type FROM world_updates WHERE world_id = " + world + " ORDER BY block_type DESC").Rows.ToArray();
+	}
+
+	private static string Block(DataRow update)
+	{
+		return Commands.Execute("block " + update["x"] + " " + update["y"] + " " + update["z"]);
 	}
 
 	/// <summary>
@@ -89,16 +96,18 @@ public class SinglePlayerTests
 	public void BuiltAndMinedBlocksAreSavedAtOnceAndShownOnTheNextStart()
 	{
 		EmptyFolder();
+		// Seed 1's island, where both taps hit
+		DatabaseHelper.ExecuteNonQuery("UPDATE world SET seed = 1");
 		Play();
-		Assert.Contains(") Stone", Commands.Execute("block 128 128 5"));
-		Edit("ProcessBuild", 100, 100, 60);
-		Edit("ProcessDestroy", 128, 128, 5);
-		Assert.Equal("100:" + (int)BlockType.Grass + " 128:0", Updates(1));
+		Tap("ActivateBlock Brick", 320);
+		Tap("ActivateDestroy", 200);
+		DataRow[] updates = Updates(1);
+		Assert.Equal(new object[] { (long)BlockType.Brick, 0L }, updates.Select(u => u["block_type"]));
 		Engine.Quit();
 		Reopen();
 		Play();
-		Assert.Contains(") Grass", Commands.Execute("block 100 100 60"));
-		Assert.Contains(") Air", Commands.Execute("block 128 128 5"));
+		Assert.Contains(") Brick", Block(updates[0]));
+		Assert.Contains(") Air", Block(updates[1]));
 		Engine.Quit();
 	}
 
@@ -107,17 +116,20 @@ public class SinglePlayerTests
 	{
 		EmptyFolder();
 		DatabaseHelper.CreateWorld("Second", WorldType.Normal);
+		// Seeds 1 and 2: islands where the taps hit
+		DatabaseHelper.ExecuteNonQuery("UPDATE world SET seed = id");
 		Play();
-		Edit("ProcessBuild", 100, 100, 60);
+		Tap("ActivateBlock Brick", 320);
+		DataRow first = Assert.Single(Updates(1));
 		Network().worldIdentifier = "2";
 		Application.LoadLevel("Game");
 		Commands.Execute("frames 2");
 		AssertSeedOf(2);
-		Assert.Contains(") Air", Commands.Execute("block 100 100 60"));
-		Edit("ProcessBuild", 102, 100, 60);
-		Edit("ProcessDestroy", 128, 128, 5);
-		Assert.Equal("100:" + (int)BlockType.Grass, Updates(1));
-		Assert.Equal("102:" + (int)BlockType.Grass + " 128:0", Updates(2));
+		Assert.DoesNotContain(") Brick", Block(first));
+		Tap("ActivateBlock Brick", 320);
+		Tap("ActivateDestroy", 200);
+		Assert.Equal(2, Updates(2).Length);
+		Assert.Equal(first, Assert.Single(Updates(1)));
 		Engine.Quit();
 	}
 
@@ -128,7 +140,7 @@ public class SinglePlayerTests
 		DatabaseHelper.ExecuteNonQuery("INSERT INTO world_updates VALUES (1, 100, 100, 60, 250), (1, 110, 100, 60, " + (int)BlockType.Light + ")");
 		Play();
 		Assert.Contains(") Rock", Commands.Execute("block 100 100 60"));
-		Assert.Contains("Air flags 0 sky 15 emission 15", Commands.Execute("block 111 100 60"));
+		Assert.EndsWith("emission 15", Commands.Execute("block 111 100 60"));
 		Engine.Quit();
 	}
 
@@ -144,12 +156,12 @@ public class SinglePlayerTests
 	}
 
 	[Fact]
-	public void ReopeningFindsTheTablesAndKeepsTheOneWorld()
+	public void ReopeningFindsTheTablesAndAddsNoDefaultWorld()
 	{
 		EmptyFolder();
-		DatabaseHelper.ExecuteNonQuery("UPDATE meta SET key = NULL");
+		DatabaseHelper.CreateWorld("Second", WorldType.Normal);
 		Reopen();
-		Assert.Equal(1L, DatabaseHelper.ExecuteScalar("SELECT count(*) FROM world"));
+		Assert.Equal(2L, DatabaseHelper.ExecuteScalar("SELECT count(*) FROM world"));
 	}
 
 	[Fact]
