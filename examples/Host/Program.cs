@@ -124,7 +124,12 @@ public static class Commands
 		if (gui != null)
 		{
 			GUIBehavior guiScript = gui.GetComponent<GUIBehavior>();
-			state += "\nmode " + guiScript.activeMode + (guiScript.activeMode == GUIMode.Build && guiScript.activeIndex >= 0 ? " block " + guiScript.activeBlockType : "");
+			state += "\nmode " + guiScript.activeMode;
+			// The bar is empty until the GUI's first frame.
+			if (guiScript.activeMode == GUIMode.Build && guiScript.activeIndex >= 0 && Time.time > 0f)
+			{
+				state += " block " + guiScript.activeBlockType;
+			}
 		}
 		string[] windows = { "GUI/Inventory", "NGUI/Game Menu", "NGUI/Chat Window", "NGUI/Premium Window" };
 		state += "\nopen " + string.Join(", ", windows.Where(w => GameObject.Find(w) != null));
