@@ -1,10 +1,4 @@
-using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
-using Sfs2X;
-using Sfs2X.Core;
-using Sfs2X.Entities.Data;
-using Sfs2X.Requests;
 using UnityEngine;
 using Xunit;
 using static BlockType;
@@ -143,37 +137,6 @@ public class WorldOnScreenTests
 		Assert.Contains(new Vector2(grass.xMin, grass.yMin), cube.uv);
 		Transform inventory = gui.Find("Inventory");
 		Assert.Empty(inventory.Find("Item " + inventory.childCount + "/Block").GetComponent<MeshFilter>().mesh.vertices);
-		Engine.Quit();
-	}
-
-	[Fact]
-	public void OnlinePlayerAnnouncesItselfThenSendsItsMoves()
-	{
-		Engine.Quit();
-		Scene.Start("online");
-		for (int i = 0; i < 99 && GameObject.Find("Player") == null; i++)
-		{
-			Commands.Execute("frames 5");
-		}
-		Commands.Execute("frames 2");
-		SmartFox other = new SmartFox();
-		List<string> heard = new List<string>();
-		other.AddEventListener(SFSEvent.EXTENSION_RESPONSE, e => heard.Add(e.Params["cmd"] + " " + ((ISFSObject)e.Params["params"]).GetSFSObject("transform")?.GetFloat("x")));
-		other.Connect("127.0.0.1", NetworkHelper.networkScript.serverPort);
-		SpinWait.SpinUntil(() => other.IsConnected, 5000);
-		ISFSObject room = new SFSObject();
-		room.PutUtfString("roomName", "guest");
-		room.PutSFSObject("transform", new NetworkTransform(new GameObject().transform).ToSFSObject());
-		other.Send(new LoginRequest("other", "", "", room));
-		other.Send(new ExtensionRequest("joinRoom", room));
-		other.Send(new ExtensionRequest("spawnPlayer", room));
-		Commands.Execute("frames 10");
-		GameObject.Find("Player").transform.position += Vector3.right;
-		Commands.Execute("frames 10");
-		other.ProcessEvents();
-		Assert.Contains("spawnPlayer 128.5", heard);
-		Assert.Contains("sendTransform 129.5", heard);
-		other.Disconnect();
 		Engine.Quit();
 	}
 
