@@ -19,8 +19,17 @@ public class ChatWindowBehavior : MonoBehaviour
 	void OnSubmit(string line)
 	{
 		NetworkBehavior networkScript = NetworkHelper.networkScript;
-		networkScript.SendChat(line);
-		GameObject.Find("Game").GetComponent<ScreenBehavior>().ReceiveChat(networkScript.displayName, line);
+		ScreenBehavior screenScript = GameObject.Find("Game").GetComponent<ScreenBehavior>();
+		// Offline there is nobody to send to, and the line shows without a name.
+		if (networkScript == null)
+		{
+			screenScript.ReceiveChat(string.Empty, line);
+		}
+		else
+		{
+			networkScript.SendChat(line);
+			screenScript.ReceiveChat(networkScript.displayName, line);
+		}
 		input.value = string.Empty;
 	}
 }

@@ -135,7 +135,7 @@ public class LightGenerator
 			}
 		}
 
-		// Blocks above the world hold no light to spread
+		// The block above the top of the world is not in a chunk, so it is not spread from
 		for (int s = 0; s < sides.Length; s += 3)
 		{
 			if (z + sides[s + 2] < world.blocksHigh)

@@ -90,6 +90,11 @@ public static class Commands
 			GameObject target = GameObject.Find(string.Join(" ", words, 1, split - 1));
 			if (target != null)
 			{
+				// Premium comes from the store alone, as no button of the game grants it.
+				if (words[split] == "GrantPremium" || words[split] == "GenerateKey")
+				{
+					return "premium is granted by the store only";
+				}
 				string argument = split + 1 < words.Length ? string.Join(" ", words.Skip(split + 1)) : null;
 				target.SendMessage(words[split], argument);
 				Engine.EndFrame();
@@ -102,6 +107,10 @@ public static class Commands
 	private static string Block(int x, int y, int z)
 	{
 		World world = WorldBehavior.world;
+		if (world == null)
+		{
+			return "no world yet";
+		}
 		BlockType type = world.GetBlockType(x, y, z);
 		if (type == BlockType.Null)
 		{
@@ -125,8 +134,8 @@ public static class Commands
 		{
 			GUIBehavior guiScript = gui.GetComponent<GUIBehavior>();
 			state += "\nmode " + guiScript.activeMode;
-			// The bar is empty until the GUI's first frame.
-			if (guiScript.activeMode == GUIMode.Build && guiScript.activeIndex >= 0 && Time.time > 0f)
+			// The bar is empty until the level's first frame, when the GUI starts.
+			if (guiScript.activeMode == GUIMode.Build && guiScript.activeIndex >= 0 && Time.timeSinceLevelLoad > 0f)
 			{
 				state += " block " + guiScript.activeBlockType;
 			}

@@ -45,9 +45,9 @@ public static class Scene
 		server.Start();
 		UserEndpoint signIn = new UserEndpoint();
 		signIn.Start();
-		HttpClient.DefaultProxy = new WebProxy("http://localhost:" + signIn.Port);
+		HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + signIn.Port);
 		FB.AccessToken = "example-access-token";
-		networkScript.serverName = "localhost";
+		networkScript.serverName = "127.0.0.1";
 		networkScript.serverPort = server.Port;
 		networkScript.userName = "guest";
 		networkScript.displayName = "Guest";

@@ -6,9 +6,7 @@ public class UIButtonColor : MonoBehaviour
 	public enum State
 	{
 		Normal,
-		Hover,
-		Pressed,
-		Disabled
+		Pressed
 	}
 
 	public State state;

@@ -21,12 +21,8 @@ public interface ISFSObject
 	void PutByte(string key, byte value);
 	/// <summary>Gets a byte, or 0.</summary>
 	byte GetByte(string key);
-	/// <summary>Puts an int.</summary>
-	void PutInt(string key, int value);
 	/// <summary>Gets an int, or 0.</summary>
 	int GetInt(string key);
-	/// <summary>Puts a long.</summary>
-	void PutLong(string key, long value);
 	/// <summary>Gets a long, or 0.</summary>
 	long GetLong(string key);
 	/// <summary>Puts a float.</summary>
@@ -41,8 +37,6 @@ public interface ISFSObject
 	void PutSFSObject(string key, ISFSObject value);
 	/// <summary>Gets an object, or null.</summary>
 	ISFSObject GetSFSObject(string key);
-	/// <summary>Puts an array.</summary>
-	void PutSFSArray(string key, ISFSArray value);
 	/// <summary>Gets an array, or null.</summary>
 	ISFSArray GetSFSArray(string key);
 }
@@ -82,11 +76,7 @@ public class SFSObject : ISFSObject
 	/// <inheritdoc/>
 	public byte GetByte(string key) => Get<byte>(key);
 	/// <inheritdoc/>
-	public void PutInt(string key, int value) => Put(key, value);
-	/// <inheritdoc/>
 	public int GetInt(string key) => Get<int>(key);
-	/// <inheritdoc/>
-	public void PutLong(string key, long value) => Put(key, value);
 	/// <inheritdoc/>
 	public long GetLong(string key) => Get<long>(key);
 	/// <inheritdoc/>
@@ -101,8 +91,6 @@ public class SFSObject : ISFSObject
 	public void PutSFSObject(string key, ISFSObject value) => Put(key, value);
 	/// <inheritdoc/>
 	public ISFSObject GetSFSObject(string key) => Get<ISFSObject>(key);
-	/// <inheritdoc/>
-	public void PutSFSArray(string key, ISFSArray value) => Put(key, value);
 	/// <inheritdoc/>
 	public ISFSArray GetSFSArray(string key) => Get<ISFSArray>(key);
 

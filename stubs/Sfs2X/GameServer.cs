@@ -157,6 +157,11 @@ public class GameServer
 				}
 				break;
 			case "spawnPlayer":
+				// The clock follows the join once the client has loaded its level and spawned.
+				if (s.Transform == null)
+				{
+					Send(s, Ext("serverTime", Of(("time", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()))));
+				}
 				s.Transform = p.GetSFSObject("transform");
 				// The newcomer and those already spawned see each other once.
 				room.Users.FindAll(o => o != s && o.Transform != null).ForEach(o =>
@@ -170,7 +175,9 @@ public class GameServer
 				ToOthers(s, "sendTransform", Of(("userId", s.User.Id), ("transform", s.Transform)));
 				break;
 			case "sendChat":
-				ToOthers(s, "sendChat", Of(("userId", s.User.Id), ("message", p.GetUtfString("message"))));
+				// Only those who have spawned know the sender.
+				ISFSObject chat = Of(("userId", s.User.Id), ("message", p.GetUtfString("message")));
+				room.Users.FindAll(o => o != s && o.Transform != null).ForEach(o => Send(o, Ext("sendChat", chat)));
 				break;
 			case "setPermission":
 				if (s.User.Name == room.Name)
@@ -197,17 +204,6 @@ public class GameServer
 		room.Users.Add(s);
 		s.Room = room;
 		Send(s, Ext("joinRoom", Of(("success", true), ("worldSeed", room.Seed), ("worldData", room.Updates), ("permission", room.Permission))));
-		// The clock follows a second later, when the client has loaded its level.
-		new Timer(_ =>
-		{
-			lock (sessions)
-			{
-				if (s.Room == room)
-				{
-					Send(s, Ext("serverTime", Of(("time", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()))));
-				}
-			}
-		}).Change(1000, Timeout.Infinite);
 	}
 
 	void Leave(Session s)

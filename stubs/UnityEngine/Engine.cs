@@ -42,11 +42,12 @@ namespace UnityEngine
 					Call(behaviour, "Start");
 				}
 			}
-			foreach (MonoBehaviour behaviour in Running())
+			// Those woken during this frame start on the next one, before their first update.
+			foreach (MonoBehaviour behaviour in Running().Where(b => b.started))
 			{
 				Call(behaviour, "FixedUpdate");
 			}
-			foreach (MonoBehaviour behaviour in Running())
+			foreach (MonoBehaviour behaviour in Running().Where(b => b.started))
 			{
 				Call(behaviour, "Update");
 			}
@@ -183,15 +184,12 @@ namespace UnityEngine
 		Began,
 		Moved,
 		Stationary,
-		Ended,
-		Canceled
+		Ended
 	}
 
 	public enum KeyCode
 	{
-		None,
-		Escape,
-		Return
+		Escape
 	}
 
 	public struct Touch
@@ -312,11 +310,6 @@ namespace UnityEngine
 		{
 			return generator.Next(min, max);
 		}
-
-		public static float Range(float min, float max)
-		{
-			return min + (float)generator.NextDouble() * (max - min);
-		}
 	}
 
 	public static class Security
@@ -364,7 +357,5 @@ namespace UnityEngine
 				error = e.GetBaseException().Message;
 			}
 		}
-
-		public bool isDone { get { return true; } }
 	}
 }

@@ -44,6 +44,23 @@ namespace UnityEngine
 		/// </summary>
 		public static Object Instantiate(Object original)
 		{
+			return Instantiate(original, null);
+		}
+
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
+		{
+			return Instantiate(original, t =>
+			{
+				t.position = position;
+				t.rotation = rotation;
+			});
+		}
+
+		/// <summary>
+		/// Clones the object; place sets the clone's transform before it wakes
+		/// </summary>
+		private static Object Instantiate(Object original, Action<Transform> place)
+		{
 			GameObject source = original is GameObject ? (GameObject)original : ((Component)original).gameObject;
 			Dictionary<object, object> map = new Dictionary<object, object>();
 			GameObject copy = source.CloneInto(null, map);
@@ -55,17 +72,12 @@ namespace UnityEngine
 					component.RemapFields(map);
 				}
 			}
+			if (place != null)
+			{
+				place(copy.transform);
+			}
 			copy.WakeUp();
 			return (Object)map[original];
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			Object clone = Instantiate(original);
-			Transform transform = clone is GameObject ? ((GameObject)clone).transform : ((Component)clone).transform;
-			transform.position = position;
-			transform.rotation = rotation;
-			return clone;
 		}
 
 		/// <summary>
@@ -296,8 +308,8 @@ namespace UnityEngine
 			{
 				component.DestroyNow();
 			}
-			transform.SetParent(null, false);
 			destroyed = true;
+			transform.SetParent(null, false);
 			sceneObjects.Remove(this);
 		}
 	}
@@ -308,7 +320,6 @@ namespace UnityEngine
 		public Transform transform { get { return gameObject.transform; } }
 		public Renderer renderer { get { return gameObject.renderer; } }
 		public GUITexture guiTexture { get { return GetComponent<GUITexture>(); } }
-		public string tag { get { return gameObject.tag; } }
 
 		public override string name
 		{
@@ -319,11 +330,6 @@ namespace UnityEngine
 		public T GetComponent<T>() where T : class
 		{
 			return gameObject.GetComponent<T>();
-		}
-
-		public void SendMessage(string methodName, object value = null)
-		{
-			gameObject.SendMessage(methodName, value);
 		}
 
 		/// <summary>
@@ -482,8 +488,6 @@ namespace UnityEngine
 			get { return parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale); }
 		}
 
-		public Vector3 forward { get { return rotation * Vector3.forward; } }
-
 		public Vector3 TransformPoint(Vector3 point)
 		{
 			return position + rotation * Vector3.Scale(lossyScale, point);
@@ -516,11 +520,6 @@ namespace UnityEngine
 		public Transform FindChild(string path)
 		{
 			return Find(path);
-		}
-
-		public Transform GetChild(int index)
-		{
-			return children[index];
 		}
 
 		public IEnumerator GetEnumerator()

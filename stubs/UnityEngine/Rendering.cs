@@ -344,19 +344,16 @@ namespace UnityEngine
 
 	/// <summary>
 	/// A screen-space texture: its rectangle is the viewport box at its position, scaled by its
-	/// localScale and widened by pixelInset
+	/// localScale
 	/// </summary>
 	public class GUITexture : Behaviour
 	{
-		public Texture texture;
-		public Rect pixelInset;
-
 		public bool HitTest(Vector3 screenPosition)
 		{
 			Vector3 position = transform.position;
 			Vector3 scale = transform.localScale;
-			Rect rect = new Rect((position.x - scale.x / 2f) * Screen.width + pixelInset.x, (position.y - scale.y / 2f) * Screen.height + pixelInset.y,
-				scale.x * Screen.width + pixelInset.width, scale.y * Screen.height + pixelInset.height);
+			Rect rect = new Rect((position.x - scale.x / 2f) * Screen.width, (position.y - scale.y / 2f) * Screen.height,
+				scale.x * Screen.width, scale.y * Screen.height);
 			return rect.Contains(screenPosition);
 		}
 	}
