@@ -30,6 +30,22 @@ public class NetworkGUIBehavior : MonoBehaviour
 		mainMenu.SetActive(true);
 	}
 
+	/// <summary>
+	/// The main menu and the login window leave the game; any other level shows the main menu
+	/// </summary>
+	void OnLevelWasLoaded(int level)
+	{
+		if (Application.loadedLevelName == "Game")
+		{
+			mainMenu.SetActive(false);
+			loginWindow.SetActive(false);
+		}
+		else
+		{
+			ShowMainMenu();
+		}
+	}
+
 	public void ShowAlertWindow(string text)
 	{
 		alertWindow.SetActive(true);

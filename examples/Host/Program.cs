@@ -140,7 +140,7 @@ public static class Commands
 				state += " block " + guiScript.activeBlockType;
 			}
 		}
-		string[] windows = { "GUI/Inventory", "NGUI/Game Menu", "NGUI/Chat Window", "NGUI/Premium Window" };
+		string[] windows = { "GUI/Inventory", "NGUI/Game Menu", "NGUI/Chat Window", "NGUI/Premium Window", "Network/Main Menu", "Network/Login Window" };
 		state += "\nopen " + string.Join(", ", windows.Where(w => GameObject.Find(w) != null));
 		GameObject chatBox = GameObject.Find("NGUI/Chat Box/Container/Label");
 		if (chatBox != null)

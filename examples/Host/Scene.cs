@@ -70,7 +70,7 @@ public static class Scene
 		guiScript.mainMenu = Make("Main Menu", network.transform, true);
 		guiScript.loginWindow = Labelled("Login Window/Label", network.transform, false);
 		guiScript.alertWindow = Labelled("Alert Window/Label", network.transform, false);
-		guiScript.premiumButton = Make("Premium Button", network.transform, true);
+		guiScript.premiumButton = Make("Premium Button", guiScript.mainMenu.transform, true);
 		guiScript.premiumWindow = Make("Premium Window", network.transform);
 		networkScript.worldIdentifier = "1";
 		networkScript.displayName = "Player";
@@ -83,9 +83,15 @@ public static class Scene
 		return networkScript;
 	}
 
+	/// <summary>
+	/// The levels in the order of the game's build, which numbers them
+	/// </summary>
+	private static readonly string[] levels = { "Game", "Disconnection" };
+
 	public static void BuildLevel(string name)
 	{
 		Application.loadedLevelName = name;
+		Application.loadedLevel = Array.IndexOf(levels, name);
 		if (name != "Game")
 		{
 			return;

@@ -57,7 +57,8 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Does the frame's destroys and loads the level that Application.LoadLevel asked for
+		/// Does the frame's destroys and loads the level that Application.LoadLevel asked for, then
+		/// sends OnLevelWasLoaded(Application.loadedLevel) to the active behaviours
 		/// </summary>
 		public static void EndFrame()
 		{
@@ -84,6 +85,10 @@ namespace UnityEngine
 				}
 				Time.timeSinceLevelLoad = 0f;
 				levelBuilder(level);
+				foreach (MonoBehaviour behaviour in Running())
+				{
+					Call(behaviour, "OnLevelWasLoaded", Application.loadedLevel);
+				}
 			}
 		}
 
@@ -128,12 +133,12 @@ namespace UnityEngine
 			return method;
 		}
 
-		internal static void Call(MonoBehaviour behaviour, string name)
+		internal static void Call(MonoBehaviour behaviour, string name, params object[] args)
 		{
-			MethodInfo method = FindMethod(behaviour.GetType(), name, 0);
+			MethodInfo method = FindMethod(behaviour.GetType(), name, args.Length);
 			if (method != null && !behaviour.destroyed)
 			{
-				Invoke(behaviour, method, new object[0]);
+				Invoke(behaviour, method, args);
 			}
 		}
 
@@ -160,6 +165,10 @@ namespace UnityEngine
 		internal static string pendingLevel;
 
 		public static string loadedLevelName = string.Empty;
+		/// <summary>
+		/// The loaded level's number in the host's list of levels
+		/// </summary>
+		public static int loadedLevel;
 		public static bool isWebPlayer { get { return false; } }
 
 		/// <summary>

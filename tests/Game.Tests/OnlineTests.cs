@@ -153,6 +153,7 @@ public class OnlineTests : IDisposable
 		Assert.True(Network.GetComponent<NetworkGUIBehavior>().permissionSetting);
 		Assert.Equal(room.GetInt("worldSeed"), Network.worldSeed);
 		Assert.Equal(BlockType.Brick, WorldBehavior.world.GetBlockType(10, 10, 50));
+		Assert.Null(GameObject.Find("Network/Login Window"));
 	}
 
 	[Fact]
@@ -294,6 +295,8 @@ public class OnlineTests : IDisposable
 		Assert.Equal("Connection was lost.", Label("Alert Window"));
 		Assert.Equal("Disconnection", Application.loadedLevelName);
 		Assert.Null(GameObject.Find("Game"));
+		Assert.Contains("open Network/Main Menu\n", Commands.Execute("state"));
+		Assert.NotNull(GameObject.Find("Network/Alert Window"));
 
 		Network.Play();
 		Until(() => Label("Alert Window") != "Connection was lost.");

@@ -175,7 +175,7 @@ public class ScreenTests : IDisposable
 	public void ExitToMainMenuLeavesTheGame()
 	{
 		Scene.Start("single");
-		Assert.Contains("level Disconnection", Run("frames 2", "send Game ExitToMainMenu", "state"));
+		Assert.Contains("level Disconnection\nopen Network/Main Menu\n", Run("frames 2", "send Game ExitToMainMenu", "state"));
 		Assert.Null(GameObject.Find("Game"));
 		Assert.NotNull(GameObject.Find("Network"));
 	}

@@ -88,6 +88,7 @@ public class SinglePlayerTests
 		Assert.Equal("1 My iLand 0", world["id"] + " " + world["title"] + " " + world["type"]);
 		Assert.InRange(Convert.ToInt32(world["seed"]), 1, 9999);
 		AssertSeedOf(1);
+		Assert.Contains("open \n", Commands.Execute("state"));
 		Assert.Equal(exceptions, Engine.exceptionCount);
 		Engine.Quit();
 	}
