@@ -48,9 +48,8 @@ public class BlockControlBehavior : TouchLogic
 
 		if (guiScript.activeMode == GUIMode.Build)
 		{
-			// This passes a layer index where Physics.Raycast takes a layer bit mask, and the
-			// reach is limited to 4 world units.
-			if (Physics.Raycast(touchPointRay, out worldHit, 4f, LayerMask.NameToLayer("Character")))
+			// The ray skips the Character layer, and the reach is limited to 4 world units.
+			if (Physics.Raycast(touchPointRay, out worldHit, 4f, ~(1 << LayerMask.NameToLayer("Character"))))
 			{
 				// Stepping back along the ray gives the empty cell in front of the face that was
 				// hit, which is where a new block goes.
@@ -63,7 +62,7 @@ public class BlockControlBehavior : TouchLogic
 
 		if (guiScript.activeMode == GUIMode.Destroy)
 		{
-			if (Physics.Raycast(touchPointRay, out worldHit, 4f, LayerMask.NameToLayer("Character")))
+			if (Physics.Raycast(touchPointRay, out worldHit, 4f, ~(1 << LayerMask.NameToLayer("Character"))))
 			{
 				// Stepping forward along the ray goes into the block that was hit, which is the
 				// one to remove.

@@ -147,10 +147,16 @@ public class NetworkBehavior : MonoBehaviour
 
 	public System.Collections.IEnumerator GetCredentials()
 	{
-		WWW resource = new WWW("http://game.example/minelands/app/user.php?access_token=" + FB.AccessToken);
+		WWW resource = new WWW("https://game.example/minelands/app/user.php?access_token=" + FB.AccessToken);
 		yield return resource;
 
 		Dictionary<string, object> dict = Facebook.MiniJSON.Json.Deserialize(resource.text) as Dictionary<string, object>;
+		if (dict == null)
+		{
+			networkGUIScript.ShowMainMenu();
+			networkGUIScript.ShowAlertWindow("Unable to connect. Try again later.");
+			yield break;
+		}
 		userPassword = dict["password"].ToString();
 		networkGUIScript.permissionSetting = (dict["permission"].ToString() == "1");
 	}
@@ -170,7 +176,10 @@ public class NetworkBehavior : MonoBehaviour
 	private System.Collections.IEnumerator GetCredentialsAndJoin()
 	{
 		yield return StartCoroutine(GetCredentials());
-		Join();
+		if (userPassword != string.Empty)
+		{
+			Join();
+		}
 	}
 
 	private void Join()
@@ -335,6 +344,7 @@ public class NetworkBehavior : MonoBehaviour
 
 	void OnConnectionLost(BaseEvent evt)
 	{
+		joining = false;
 		string reason = (string) evt.Params["reason"];
 		if (reason != ClientDisconnectionReason.MANUAL)
 		{

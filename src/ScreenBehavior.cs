@@ -215,10 +215,16 @@ public class ScreenBehavior : MonoBehaviour {
     }
 
     /// <summary>
-    /// networkScript is only set when a network session exists.
+    /// networkScript is only set when a network session exists; without one the game just leaves
+    /// for the "Disconnection" level.
     /// </summary>
     public void ExitToMainMenu() {
-        networkScript.Disconnect(string.Empty);
+        if (networkScript != null) {
+            networkScript.Disconnect(string.Empty);
+        }
+        else {
+            Application.LoadLevel("Disconnection");
+        }
     }
 
     public void ShowPremiumWindow() {

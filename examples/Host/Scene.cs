@@ -46,6 +46,7 @@ public static class Scene
 		UserEndpoint signIn = new UserEndpoint();
 		signIn.Start();
 		HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + signIn.Port);
+		WWW.trustedRoot = UserEndpoint.Authority;
 		FB.AccessToken = "example-access-token";
 		networkScript.serverName = "127.0.0.1";
 		networkScript.serverPort = server.Port;

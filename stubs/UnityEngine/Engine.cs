@@ -5,7 +5,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Net.Security;
 using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
 
 namespace UnityEngine
 {
@@ -345,6 +347,11 @@ namespace UnityEngine
 	/// </summary>
 	public class WWW
 	{
+		/// <summary>
+		/// A root certificate trusted beside the system's, as one installed on the device; set by the host
+		/// </summary>
+		public static X509Certificate2 trustedRoot;
+
 		public string text = string.Empty;
 		public string error;
 
@@ -353,7 +360,7 @@ namespace UnityEngine
 			try
 			{
 				// A client of its own takes the proxy setting in force now.
-				using HttpClient client = new HttpClient();
+				using HttpClient client = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = Validate });
 				HttpResponseMessage response = client.GetAsync(url).Result;
 				text = response.Content.ReadAsStringAsync().Result;
 				if (!response.IsSuccessStatusCode)
@@ -365,6 +372,22 @@ namespace UnityEngine
 			{
 				error = e.GetBaseException().Message;
 			}
+		}
+
+		/// <summary>
+		/// The system's checks, and where only the chain fails, a chain to trustedRoot instead
+		/// </summary>
+		private static bool Validate(HttpRequestMessage request, X509Certificate2 certificate, X509Chain chain, SslPolicyErrors errors)
+		{
+			if (errors != SslPolicyErrors.RemoteCertificateChainErrors || trustedRoot == null)
+			{
+				return errors == SslPolicyErrors.None;
+			}
+			using X509Chain ownChain = new X509Chain();
+			ownChain.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
+			ownChain.ChainPolicy.CustomTrustStore.Add(trustedRoot);
+			ownChain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+			return ownChain.Build(certificate);
 		}
 	}
 }

@@ -360,14 +360,17 @@ namespace UnityEngine
 
 	public static class LayerMask
 	{
-		private static readonly string[] builtInLayers = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+		/// <summary>
+		/// The engine's built-in layers, then at 8 the game's own "Character" layer from its project settings
+		/// </summary>
+		private static readonly string[] layers = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Character" };
 
 		/// <summary>
 		/// The layer's index, or -1 where no layer has that name
 		/// </summary>
 		public static int NameToLayer(string layerName)
 		{
-			return Array.IndexOf(builtInLayers, layerName);
+			return Array.IndexOf(layers, layerName);
 		}
 	}
 

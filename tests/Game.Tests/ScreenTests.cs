@@ -178,5 +178,9 @@ public class ScreenTests : IDisposable
 		Assert.Contains("level Disconnection\nopen Network/Main Menu\n", Run("frames 2", "send Game ExitToMainMenu", "state"));
 		Assert.Null(GameObject.Find("Game"));
 		Assert.NotNull(GameObject.Find("Network"));
+		Engine.Quit();
+		Scene.Start("offline");
+		Assert.Contains("level Disconnection\n", Run("frames 2", "send Game ExitToMainMenu", "frames 1", "state"));
+		Assert.Equal(exceptions, Engine.exceptionCount);
 	}
 }

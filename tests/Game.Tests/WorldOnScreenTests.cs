@@ -97,6 +97,10 @@ public class WorldOnScreenTests
 	public void TapMinesToAirOrBesideWaterToWaterWithParticles()
 	{
 		StartOnFloor();
+		// A character in the ray's way, on the Character layer, is passed through.
+		GameObject other = new GameObject("Other") { layer = LayerMask.NameToLayer("Character") };
+		other.AddComponent<MeshCollider>().sharedMesh = GameObject.Find("Player").GetComponent<MeshFilter>().mesh;
+		other.transform.position = new Vector3(128.5f, 32f, 129.9f);
 		Commands.Execute("send GUI ActivateDestroy");
 		TapAt(480, 320);
 		Assert.Equal(Air, world.GetBlockType(128, 130, 30));
