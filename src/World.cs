@@ -330,10 +330,9 @@ public class World
 		// x would give a negative remainder in C#, which is why callers must stay in range.
 		int l = x % chunkBlockWidth;
 		int m = y % chunkBlockDepth;
-		int n = z;
 		// Block is a struct, so this returns a copy; changing the result does not change the
 		// world.
-		return chunks[i, j].blocks[l, m, n];
+		return chunks[i, j].blocks[l, m, z];
 	}
 	
 	/// <summary>
@@ -357,8 +356,7 @@ public class World
 		int j = y / chunkBlockDepth;
 		int l = x % chunkBlockWidth;
 		int m = y % chunkBlockDepth;
-		int n = z;
-		return chunks[i, j].blocks[l, m, n].type;
+		return chunks[i, j].blocks[l, m, z].type;
 	}
 
 	/// <summary>
@@ -390,12 +388,11 @@ public class World
 		int j = y / chunkBlockDepth;
 		int l = x % chunkBlockWidth;
 		int m = y % chunkBlockDepth;
-		int n = z;
 		// The old type is read before overwriting so water and light can tell what changed.
-		BlockType oldType = chunks[i, j].blocks[l, m, n].type;
+		BlockType oldType = chunks[i, j].blocks[l, m, z].type;
 		// Writing through the array element, not a local copy, is required because Block is a
 		// struct.
-		chunks[i, j].blocks[l, m, n].type = blockType;
+		chunks[i, j].blocks[l, m, z].type = blockType;
 
 		if (doRegeneration)
 		{
@@ -737,14 +734,13 @@ public class World
 		int j = y / chunkBlockDepth;
 		int l = x % chunkBlockWidth;
 		int m = y % chunkBlockDepth;
-		int n = z;
 
 		if (lightType == BlockLightType.Sky)
 		{
-			return chunks[i, j].blocks[l, m, n].skyLightLevel;
+			return chunks[i, j].blocks[l, m, z].skyLightLevel;
 		}
 
-		return chunks[i, j].blocks[l, m, n].emissionLightLevel;
+		return chunks[i, j].blocks[l, m, z].emissionLightLevel;
 	}
 
 	/// <summary>
@@ -779,9 +775,8 @@ public class World
 		int j = y / chunkBlockDepth;
 		int l = x % chunkBlockWidth;
 		int m = y % chunkBlockDepth;
-		int n = z;
 
-		Block block = chunks[i, j].blocks[l, m, n];
+		Block block = chunks[i, j].blocks[l, m, z];
 		int blockLightLevel = lightType == BlockLightType.Sky ? block.skyLightLevel : block.emissionLightLevel;
 
 		// Light only ever increases here; an equal or brighter level stops the step. This is what
@@ -797,11 +792,11 @@ public class World
 
 		if (lightType == BlockLightType.Sky)
 		{
-			chunks[i, j].blocks[l, m, n].skyLightLevel = lightLevel;
+			chunks[i, j].blocks[l, m, z].skyLightLevel = lightLevel;
 		}
 		else
 		{
-			chunks[i, j].blocks[l, m, n].emissionLightLevel = lightLevel;
+			chunks[i, j].blocks[l, m, z].emissionLightLevel = lightLevel;
 		}
 
 		if (doRegeneration)
@@ -918,9 +913,8 @@ public class World
 		int j = y / chunkBlockDepth;
 		int l = x % chunkBlockWidth;
 		int m = y % chunkBlockDepth;
-		int n = z;
 
-		Block block = chunks[i, j].blocks[l, m, n];
+		Block block = chunks[i, j].blocks[l, m, z];
 		int blockLightLevel = lightType == BlockLightType.Sky ? block.skyLightLevel : block.emissionLightLevel;
 
 		// A neighbour at a different level was lit by another path, so it is queued to spread its
@@ -933,11 +927,11 @@ public class World
 
 		if (lightType == BlockLightType.Sky)
 		{
-			chunks[i, j].blocks[l, m, n].skyLightLevel = 0;
+			chunks[i, j].blocks[l, m, z].skyLightLevel = 0;
 		}
 		else
 		{
-			chunks[i, j].blocks[l, m, n].emissionLightLevel = 0;
+			chunks[i, j].blocks[l, m, z].emissionLightLevel = 0;
 		}
 
 		if (doRegeneration)
@@ -1033,9 +1027,8 @@ public class World
 		int j = y / chunkBlockDepth;
 		int l = x % chunkBlockWidth;
 		int m = y % chunkBlockDepth;
-		int n = z;
 
-		return ((chunks[i, j].blocks[l, m, n].flags & (byte)blockFlag) != 0);
+		return ((chunks[i, j].blocks[l, m, z].flags & (byte)blockFlag) != 0);
 	}
 
 	/// <summary>
@@ -1052,10 +1045,9 @@ public class World
 		int j = y / chunkBlockDepth;
 		int l = x % chunkBlockWidth;
 		int m = y % chunkBlockDepth;
-		int n = z;
 
 		// The flags sit in a single byte, so BlockFlag values must fit in 8 bits.
-		chunks[i, j].blocks[l, m, n].flags |= (byte)blockFlag;
+		chunks[i, j].blocks[l, m, z].flags |= (byte)blockFlag;
 	}
 
 	/// <summary>
@@ -1072,9 +1064,8 @@ public class World
 		int j = y / chunkBlockDepth;
 		int l = x % chunkBlockWidth;
 		int m = y % chunkBlockDepth;
-		int n = z;
 
-		chunks[i, j].blocks[l, m, n].flags &= (byte)~blockFlag;
+		chunks[i, j].blocks[l, m, z].flags &= (byte)~blockFlag;
 	}
 
 	/// <summary>
