@@ -137,7 +137,7 @@ public class GUIBehavior : MonoBehaviour {
     private void RenderItems() {
         for (int i = 0; i < buildItems.Count; i++) {
             Transform itemTransform = Instantiate(inventoryItemPrefab, new Vector3(0f, 0f, 0f), Quaternion.identity) as Transform;
-            itemTransform.name = "Item " + (int) (i + 1);
+            itemTransform.name = "Item " + (i + 1);
             itemTransform.parent = buildItemsObject.transform;
             itemTransform.localScale = new Vector3(1.2f, 1.2f, 1.2f);
             itemTransform.localPosition = new Vector3(i * 2.27f, 0f, 0f);
@@ -221,11 +221,11 @@ public class GUIBehavior : MonoBehaviour {
     /// </summary>
     private void RenderInventory() {
         for (int i = 0; i < inventory.Count; i++) {
-            float x = (int) (i % 10) * 1.8f;
-            float y = (int) (i / 10) * -1.8f;
+            float x = (i % 10) * 1.8f;
+            float y = (i / 10) * -1.8f;
             Transform itemTransform = Instantiate(inventoryItemPrefab, new Vector3(0f, 0f, 0f), Quaternion.identity) as Transform;
 
-            itemTransform.name = "Item " + (int) (i + 1);
+            itemTransform.name = "Item " + (i + 1);
             itemTransform.parent = inventoryObject.transform;
             itemTransform.localPosition = new Vector3(x, y, 0f);
 
