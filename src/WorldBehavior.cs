@@ -209,19 +209,17 @@ public class WorldBehavior : MonoBehaviour
 				
 				byte blockType = System.Convert.ToByte(worldUpdateRow["block_type"]);
 								
-				byte typeIndex;
+				BlockType realType;
 				// Unknown stored block types are loaded as Rock, so they are never cast to an
 				// undefined enum value.
 				if (System.Enum.IsDefined(typeof(BlockType), blockType))
 				{
-					typeIndex = (byte) blockType;
+					realType = (BlockType) blockType;
 				}
 				else
 				{
-					typeIndex = (byte) BlockType.Rock;
+					realType = BlockType.Rock;
 				}
-				
-				BlockType realType = (BlockType) typeIndex;
 					
 				// Create a light source if necessary (source: emission block)
 				if (Block.GetEmissionLightSourceLevel(realType) > 0)
