@@ -95,8 +95,8 @@ public class BlockControlBehavior : TouchLogic
 			}
 		}
 
-		List<IntVector3> waterChunks = new List<IntVector3>();
-		waterChunks.Add(position);
+		List<IntVector3> blocksToUpdate = new List<IntVector3>();
+		blocksToUpdate.Add(position);
 		// This uses the overload that regenerates meshes, water and light right away.
 		world.SetBlockType(position.x, position.y, position.z, guiScript.activeBlockType);
 
@@ -115,7 +115,7 @@ public class BlockControlBehavior : TouchLogic
 			}
 			else
 			{
-				NetworkBlockUpdate update = new NetworkBlockUpdate(waterChunks, guiScript.activeBlockType);
+				NetworkBlockUpdate update = new NetworkBlockUpdate(blocksToUpdate, guiScript.activeBlockType);
 				networkScript.BuildBlock(update);
 			}
 		}
@@ -136,7 +136,7 @@ public class BlockControlBehavior : TouchLogic
 		world.ClearBlockFlag(position.x, position.y, position.z, BlockFlag.IsWaterFilled);
 		world.ClearBlockFlag(position.x, position.y, position.z, BlockFlag.IsWaterSurface);
 
-		List<IntVector3> waterChunksToUpdate = new List<IntVector3>();
+		List<IntVector3> blocksToUpdate = new List<IntVector3>();
 		BlockType blockType;
 
 		// At sea level itself the opening is filled, but that position is not added here;
@@ -145,14 +145,14 @@ public class BlockControlBehavior : TouchLogic
 		{
 			if (position.z < world.seaLevel)
 			{
-				waterChunksToUpdate.Add(position);
+				blocksToUpdate.Add(position);
 			}
-			waterChunksToUpdate.AddRange(world.FillWithWater(position.x, position.y, position.z));
+			blocksToUpdate.AddRange(world.FillWithWater(position.x, position.y, position.z));
 			blockType = BlockType.Water;
 		}
 		else
 		{
-			waterChunksToUpdate.Add(position);
+			blocksToUpdate.Add(position);
 			blockType = BlockType.Air;
 		}
 
@@ -162,11 +162,11 @@ public class BlockControlBehavior : TouchLogic
 			{
 				string worldId = networkScript.worldIdentifier;
 				int blockTypeInt = (int)blockType;
-				for (int i = 0; i < waterChunksToUpdate.Count; i++)
+				for (int i = 0; i < blocksToUpdate.Count; i++)
 				{
-					int x = waterChunksToUpdate[i].x;
-					int y = waterChunksToUpdate[i].y;
-					int z = waterChunksToUpdate[i].z;
+					int x = blocksToUpdate[i].x;
+					int y = blocksToUpdate[i].y;
+					int z = blocksToUpdate[i].z;
 					string query = @"INSERT OR REPLACE INTO world_updates (world_id, x, y, z, block_type)
 					VALUES(" + worldId + "," + x + "," + y + "," + z + "," + blockTypeInt	+ ")";
 					DatabaseHelper.ExecuteNonQuery(query);
@@ -176,7 +176,7 @@ public class BlockControlBehavior : TouchLogic
 			{
 				// The update carries the type that was removed, while blockType passed alongside
 				// says whether the opening became Water or Air.
-				NetworkBlockUpdate update = new NetworkBlockUpdate(waterChunksToUpdate, oldType);
+				NetworkBlockUpdate update = new NetworkBlockUpdate(blocksToUpdate, oldType);
 				networkScript.MineBlock(update, blockType);
 			}
 		}

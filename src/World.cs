@@ -608,7 +608,7 @@ public class World
 			return new List<IntVector3>();
 		}
 
-		List<IntVector3> waterChunksToUpdate = new List<IntVector3>();
+		List<IntVector3> blocksToUpdate = new List<IntVector3>();
 
 		// Air turns into an actual Water block; fillable solids such as leaves or half blocks keep
 		// their type and only get the IsWaterFilled flag.
@@ -620,7 +620,7 @@ public class World
 			// level is not returned.
 			if (z == seaLevel)
 			{
-				waterChunksToUpdate.Add(new IntVector3(x, y, z));
+				blocksToUpdate.Add(new IntVector3(x, y, z));
 			}
 		}
 		else
@@ -630,23 +630,23 @@ public class World
 
 		// The flood fill is recursive depth-first, so a large basin can recurse very deeply on the
 		// call stack.
-		waterChunksToUpdate.AddRange(FillWithWater(x+1, y, z, doRegeneration));
-		waterChunksToUpdate.AddRange(FillWithWater(x-1, y, z, doRegeneration));
-		waterChunksToUpdate.AddRange(FillWithWater(x, y+1, z, doRegeneration));
-		waterChunksToUpdate.AddRange(FillWithWater(x, y-1, z, doRegeneration));
-		waterChunksToUpdate.AddRange(FillWithWater(x, y, z+1, doRegeneration));
+		blocksToUpdate.AddRange(FillWithWater(x+1, y, z, doRegeneration));
+		blocksToUpdate.AddRange(FillWithWater(x-1, y, z, doRegeneration));
+		blocksToUpdate.AddRange(FillWithWater(x, y+1, z, doRegeneration));
+		blocksToUpdate.AddRange(FillWithWater(x, y-1, z, doRegeneration));
+		blocksToUpdate.AddRange(FillWithWater(x, y, z+1, doRegeneration));
 		// Water does not flow down through a partial block, so a half slab acts as a floor for the
 		// fill.
 		if (!Block.IsPartialBlock(blockType))
 		{
-			waterChunksToUpdate.AddRange(FillWithWater(x, y, z-1, doRegeneration));
+			blocksToUpdate.AddRange(FillWithWater(x, y, z-1, doRegeneration));
 		}
 
 		// The surface flag is set after the neighbours have been filled; SetWaterSurface ignores
 		// every block not exactly at sea level.
 		SetWaterSurface(x, y, z);
 
-		return waterChunksToUpdate;
+		return blocksToUpdate;
 	}
 
 	/// <summary>
