@@ -430,7 +430,7 @@ public class NetworkBehavior : MonoBehaviour
 	void HandleSpawnPlayer(ISFSObject data)
 	{
 		int userId = data.GetInt("userId");
-		string displayName = data.GetUtfString("displayName");
+		string playerName = data.GetUtfString("displayName");
 		ISFSObject transObj = data.GetSFSObject("transform");
 		NetworkTransform networkTransform = new NetworkTransform(transObj);
 
@@ -438,11 +438,11 @@ public class NetworkBehavior : MonoBehaviour
 		networkPlayer.name = "Network Player (" + userId + ")";
 
 		NetworkPlayerBehavior networkPlayerScript = networkPlayer.GetComponent<NetworkPlayerBehavior>();
-		networkPlayerScript.SetPlayerName(displayName);
+		networkPlayerScript.SetPlayerName(playerName);
 		networkPlayers[userId] = networkPlayerScript;
 
 		ScreenBehavior screenScript = GameObject.Find("Game").GetComponent<ScreenBehavior>();
-		screenScript.ReceiveChat(string.Empty, displayName + " has joined.");
+		screenScript.ReceiveChat(string.Empty, playerName + " has joined.");
 	}
 
 	void HandleSendTransform(ISFSObject data)
